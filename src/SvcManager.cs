@@ -214,13 +214,13 @@ namespace VideoConvert
                 }
                 if (!string.IsNullOrEmpty(task.Mp4))
                 {
+                    targetFile = task.Mp4.Replace(".preview.mp4", "");
                     if (Path.GetExtension(task.SourceFile).ToLower() == ".mp4")
                     {
                         File.Copy(task.SourceFile, tempMp4);
                     }
                     else
                     {
-                        targetFile = task.Mp4.Replace(".preview.mp4", "");
                         bool r = FormatFactory.ConvertAndCheck(task.SourceFile, tempMp4, FormatFactory.Mode_All2Mp4, FormatFactory.Quality_High, out duration);
                         if (!r)
                         {

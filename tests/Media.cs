@@ -1,0 +1,38 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VideoConvert.Tests
+{
+    static class Media
+    {
+        /// <summary>
+        /// A two-second 320x240 video with a sine tone, made by the ffmpeg on the PATH from a lavfi source.
+        /// </summary>
+        public static string MakeVideo(string file, string lavfiVideo = "testsrc=size=320x240:rate=25")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (Process p = Process.Start(new ProcessStartInfo("ffmpeg", string.Format(
+                "-nostdin -v error -y -f lavfi -i {0}:duration=2 -f lavfi -i sine=duration=2 -shortest \"{1}\"", lavfiVideo, file)) { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+            return file;
+        }
+
+        public static void WaitFor(Func<bool> done, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Thread.Sleep(200);
+            }
+            Assert.True(done());
+        }
+    }
+}
