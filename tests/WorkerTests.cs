@@ -10,9 +10,9 @@ namespace VideoConvert.Tests
 {
     public class WorkerTests
     {
-        static object WorkerThread()
+        static Thread WorkerThread()
         {
-            return typeof(SvcManager).GetField("tmpThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return (Thread)typeof(SvcManager).GetField("tmpThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace VideoConvert.Tests
         /// </summary>
         static void WaitForWorkerLoop()
         {
-            Thread worker = (Thread)WorkerThread();
+            Thread worker = WorkerThread();
             Media.WaitFor(() => (worker.ThreadState & ThreadState.WaitSleepJoin) != 0, 10);
         }
 
@@ -31,13 +31,13 @@ namespace VideoConvert.Tests
             SvcManager.StartThread();
             WaitForWorkerLoop();
             Assert.True(SvcManager.IsRunning);
-            object worker = WorkerThread();
+            Thread worker = WorkerThread();
             SvcManager.StartThread();
             Assert.Same(worker, WorkerThread());
             Assert.True(SvcManager.IsRunning);
             SvcManager.StopThread();
             Assert.False(SvcManager.IsRunning);
-            Assert.False(((Thread)worker).IsAlive);
+            Assert.False(worker.IsAlive);
             SvcManager.StartThread();
             WaitForWorkerLoop();
             Assert.True(SvcManager.IsRunning);
