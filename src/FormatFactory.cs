@@ -46,7 +46,8 @@ namespace VideoConvert
         /// <summary>
         /// Starts Format Factory with mode, profile, source and target, each quoted, and waits up
         /// to ConvertTimeout seconds. Any earlier target is deleted first so a leftover file cannot
-        /// pass as output.
+        /// pass as output; when the wait runs out, Format Factory is killed and its partial target
+        /// deleted.
         /// </summary>
         public static void TryConvert(string videoFile, string targetFile, string methodName, string profileName)
         {
@@ -65,14 +66,18 @@ namespace VideoConvert
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.UseShellExecute = true;
                 p.Start();
-                p.WaitForExit(App.ConvertTimeout * 1000);
+                if (!p.WaitForExit(App.ConvertTimeout * 1000))
+                {
+                    p.Kill();
+                    p.WaitForExit();
+                    FileHelper.DeleteFile(targetFile);
+                }
             }
         }
 
         /// <summary>
         /// Success needs the target file to exist and a non-zero duration and size. Those values
-        /// are read from the source file, not the converted target, so duration reports the source
-        /// length.
+        /// are read from the converted target, so duration reports the target's length.
         /// </summary>
         public static bool ConvertAndCheck(string videoFile, string targetFile, string methodName, string profileName,out double duration)
         {
@@ -80,11 +85,11 @@ namespace VideoConvert
             int width = 0;
             int height = 0;
             TryConvert(videoFile, targetFile, methodName, profileName);
-            ffmpeg.TryGetVideoInformation(videoFile, out duration, out width, out height);
             if (!File.Exists(targetFile))
             {
                 return false;
             }
+            ffmpeg.TryGetVideoInformation(targetFile, out duration, out width, out height);
             if (duration <= 0 || width <= 0 || height <= 0)
             {
                 return false;

@@ -162,7 +162,8 @@ namespace VideoConvert
         /// <summary>
         /// Job steps run in order FLV, MP4, JPG. targetFile is the path of the last step that ran,
         /// minus its ".preview.*" suffix, and receives the MP4 or the source. The database update
-        /// and deleting the job file run even when a step throws.
+        /// and deleting the job file run only when every step succeeds; the temporary files are
+        /// deleted either way.
         /// </summary>
         static void ExOneFile(string taskFile)
         {
@@ -209,6 +210,10 @@ namespace VideoConvert
                         {
                             r = FormatFactory.ConvertAndCheck(task.SourceFile, tempFlv, FormatFactory.Mode_All2Flv, FormatFactory.Size_176x144, out duration);
                         }
+                        if (!r)
+                        {
+                            throw new ExSys("转化flv失败! {0}", task.SourceFile);
+                        }
                     }
 
                 }
@@ -230,6 +235,10 @@ namespace VideoConvert
                         {
                             r = FormatFactory.ConvertAndCheck(task.SourceFile, tempMp4, FormatFactory.Mode_All2Mp4, FormatFactory.Quality_Low, out duration);
                         }
+                        if (!r)
+                        {
+                            throw new ExSys("转化mp4失败! {0}", task.SourceFile);
+                        }
                     }
 
                 }
@@ -245,13 +254,13 @@ namespace VideoConvert
                     }
                 }
 
-                // A job with none of Flv, Mp4 or Jpg set has no target and fails here; UpdateDB in
-                // the finally then fails too.
+                // A job with none of Flv, Mp4 or Jpg set has no target and fails here.
                 if (string.IsNullOrEmpty(targetFile))
                 {
                     throw new ExSys("string.IsNullOrEmpty(targetFile)");
                 }
-                if (File.Exists(targetFile))
+                // A source that is itself the target stays, unless an MP4 replaces it.
+                if (File.Exists(targetFile) && (File.Exists(tempMp4) || targetFile != task.SourceFile))
                 {
                     FileHelper.DeleteFile(targetFile);
                 }
@@ -262,7 +271,7 @@ namespace VideoConvert
                     {
                         FileHelper.MoveFile(tempMp4, targetFile);
                     }
-                    else if (File.Exists(task.SourceFile))
+                    else if (File.Exists(task.SourceFile) && targetFile != task.SourceFile)
                     {
                         FileHelper.MoveFile(task.SourceFile, targetFile);
                     }
@@ -281,7 +290,7 @@ namespace VideoConvert
                     {
                         File.Copy(tempMp4, targetFile);
                     }
-                    else if (File.Exists(task.SourceFile))
+                    else if (File.Exists(task.SourceFile) && targetFile != task.SourceFile)
                     {
                         File.Copy(task.SourceFile, targetFile);
                     }
@@ -295,10 +304,13 @@ namespace VideoConvert
                     }
                 }
                 NTrace.LogAppMessage(App.AppName_VideoConvert, "视频转化完成 {0}", task.SourceFile);
+                UpdateDB(task, targetFile, duration, taskFile);
             }
             finally
             {
-                UpdateDB(task, targetFile, duration, taskFile);
+                FileHelper.DeleteFile(tempJpg);
+                FileHelper.DeleteFile(tempFlv);
+                FileHelper.DeleteFile(tempMp4);
             }
         }
 

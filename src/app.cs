@@ -87,7 +87,7 @@ namespace VideoConvert
         /// </summary>
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            NTrace.LogError(e.ToString());
+            NTrace.LogError(e.ExceptionObject.ToString());
             if (e.IsTerminating)
             {
                 Environment.Exit(1);
@@ -101,7 +101,7 @@ namespace VideoConvert
             {
                 return;
             }
-            NTrace.LogError(e.ToString());
+            NTrace.LogError(e.Exception.ToString());
         }
         #endregion
 
@@ -230,6 +230,7 @@ namespace VideoConvert
                 if (myKey != null)
                 {
                     path = myKey.GetValue("FormatFactory", "").ToString();
+                    myKey.Close();
                     string factoryExe = Path.Combine(path, "FormatFactory.exe");
                     if (File.Exists(factoryExe))
                     {
@@ -240,6 +241,7 @@ namespace VideoConvert
                 if (myKey != null)
                 {
                     path = myKey.GetValue("FormatFactory", "").ToString();
+                    myKey.Close();
                     string factoryExe = Path.Combine(path, "FormatFactory.exe");
                     if (File.Exists(factoryExe))
                     {
@@ -349,7 +351,7 @@ namespace VideoConvert
                 RegistryKey LocalMachine = Registry.CurrentUser;	//判断当前登录用户
                 RegistryKey run = LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");//打开HKEY_CURRENT_USER下的run，如果不存在则自动创建一个。
                 run.DeleteValue(key, false);
-                LocalMachine.Close();
+                run.Close();
             }
             catch
             {

@@ -36,9 +36,10 @@ namespace VideoConvert
                 cmd.StartInfo.Arguments = "-i \"" + videoFile + "\"";
                 cmd.Start();
                 StreamReader reader = cmd.StandardError;
-                // Waits at most five minutes, then reads whatever stderr holds.
-                cmd.WaitForExit(300 * 1000);
+                // Reads stderr to its end first, so ffmpeg never waits on a full pipe, then waits
+                // at most five minutes for its exit.
                 string echoStr = reader.ReadToEnd();
+                cmd.WaitForExit(300 * 1000);
                 NTrace.LogAppMessage(App.AppName_VideoConvert, "ffmpeg:返回值：{0}", echoStr);
                 string[] lines = echoStr.Split('\n');
                 foreach (string line in lines)

@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using RendaDex.Media.Constant;
 using Xunit;
 
@@ -13,7 +15,12 @@ namespace VideoConvert.Tests
         {
             double duration;
             int width, height;
-            ffmpeg.TryGetVideoInformation(Media.MakeVideo(Path.Combine(folder, "a.mp4"), "testsrc=size=176x144:rate=25"), out duration, out width, out height);
+            // Four hundred tags make ffmpeg print more than a pipe holds: it must not wait for the reader.
+            string tags = string.Concat(Enumerable.Range(0, 400).Select(i => " -metadata t" + i + "=" + new string('x', 200)));
+            string video = Media.MakeVideo(Path.Combine(folder, "a.mkv"), "testsrc=size=176x144:rate=25", 2, tags);
+            Stopwatch watch = Stopwatch.StartNew();
+            ffmpeg.TryGetVideoInformation(video, out duration, out width, out height);
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 60);
             Assert.InRange(duration, 1.9, 2.1);
             Assert.Equal(176, width);
             Assert.Equal(144, height);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using RendaDex.Media.Constant;
 using Xunit;
 
@@ -24,6 +25,20 @@ namespace VideoConvert.Tests
             Assert.False(File.Exists(old));
             Assert.True(File.Exists(today));
             Assert.True(File.Exists(notDated));
+        }
+
+        [Fact]
+        public void UnhandledExceptionsAreLoggedWithTheirMessage()
+        {
+            string worker = "worker fault " + IDHelper.NewID(), window = "window fault " + IDHelper.NewID();
+            NTrace.AddFileListeners(App.AppName_VideoConvert);
+            typeof(App).GetMethod("CurrentDomain_UnhandledException", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { null, new UnhandledExceptionEventArgs(new Exception(worker), false) });
+            typeof(App).GetMethod("Application_ThreadException", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new Exception(window)) });
+            string log = File.ReadAllText(Path.Combine(FileHelper.AssemblyFolder, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
+            Assert.Contains(worker, log);
+            Assert.Contains(window, log);
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Xml.Serialization;
 using DBServiceClient.DBClient;
 using RendaDex.Media.Constant;
@@ -66,11 +69,20 @@ namespace VideoConvert.Tests
             return Path.GetFileName(taskFile);
         }
 
+        /// <summary>
+        /// The temporary files of the worker's steps, directly in the temporary folder.
+        /// </summary>
+        static int TempFiles()
+        {
+            return new[] { "*.flv", "*.mp4", "*.jpg" }.Sum(pattern => Directory.GetFiles(Path.GetTempPath(), pattern).Length);
+        }
+
         [Fact]
         public void TaskGivesFlvMp4AndJpgAndSavesTheRecord()
         {
             string source = Media.MakeVideo(Path.Combine(folder, "a.avi"));
             string target = Path.Combine(folder, "a.mp4");
+            int temps = TempFiles();
             string name = Run(new VideoConvertModel
             {
                 SourceFile = source,
@@ -87,7 +99,8 @@ namespace VideoConvert.Tests
             Assert.True(duration > 0 && width == 320 && height == 240);
             Assert.True(new FileInfo(target + ".preview.jpg").Length > 0);
             Assert.True(File.Exists(source));
-            ffmpeg.TryGetVideoInformation(source, out duration, out width, out height);
+            Assert.Equal(temps, TempFiles());
+            ffmpeg.TryGetVideoInformation(target, out duration, out width, out height);
             ResourceModel record = App.DB.GetResouce(SvcManager.ToVirualPath(target));
             Assert.Equal(SvcManager.ToVirualPath(target), record.Path);
             Assert.Equal(".mp4", record.Extension);
@@ -104,6 +117,53 @@ namespace VideoConvert.Tests
             Assert.False(File.Exists(Path.Combine(App.ErrorFolder, name)));
             Assert.Equal(size, new FileInfo(source).Length);
             Assert.Equal(1, App.DB.GetResouce(SvcManager.ToVirualPath(source)).State);
+        }
+
+        [Fact]
+        public void Mp4SourceWithoutMp4StaysAsItsOwnTarget()
+        {
+            string source = Media.MakeVideo(Path.Combine(folder, "e.mp4"));
+            long size = new FileInfo(source).Length;
+            string name = Run(new VideoConvertModel { SourceFile = source, Jpg = source + ".preview.jpg" });
+            Assert.False(File.Exists(Path.Combine(App.ErrorFolder, name)));
+            Assert.Equal(size, new FileInfo(source).Length);
+            Assert.True(File.Exists(source + ".preview.jpg"));
+        }
+
+        [Fact]
+        public void TaskWhoseConversionFailsIsNotSavedAndGoesToTheErrorFolder()
+        {
+            // The frames are zeroed: ffmpeg still reads the length and size, but converts to an empty file.
+            string source = Media.MakeVideo(Path.Combine(folder, "c.avi"));
+            byte[] data = File.ReadAllBytes(source);
+            string text = Encoding.ASCII.GetString(data);
+            int frames = text.IndexOf("movi") + 4;
+            Array.Clear(data, frames, text.LastIndexOf("idx1") - frames);
+            File.WriteAllBytes(source, data);
+            string target = Path.Combine(folder, "c.mp4");
+            string name = Run(new VideoConvertModel { SourceFile = source, Flv = target + ".preview.flv" });
+            Assert.True(File.Exists(Path.Combine(App.ErrorFolder, name)));
+            Assert.Null(App.DB.GetResouce(SvcManager.ToVirualPath(target)));
+        }
+
+        [Fact]
+        public void ConversionThatOutrunsTheTimeoutIsKilledAndRefused()
+        {
+            FieldInfo timeout = typeof(App).GetField("convertTimeout", BindingFlags.NonPublic | BindingFlags.Static);
+            object seconds = timeout.GetValue(null);
+            string source = Media.MakeVideo(Path.Combine(folder, "d.avi"), "testsrc=size=160x120:rate=25", 300);
+            string target = Path.Combine(folder, "d.flv");
+            timeout.SetValue(null, 1);
+            try
+            {
+                double duration;
+                Assert.False(FormatFactory.ConvertAndCheck(source, target, FormatFactory.Mode_All2Flv, FormatFactory.Size_320x240, out duration));
+                Assert.False(File.Exists(target));
+            }
+            finally
+            {
+                timeout.SetValue(null, seconds);
+            }
         }
 
         [Fact]
