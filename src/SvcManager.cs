@@ -100,7 +100,7 @@ namespace VideoConvert
                         string[] cmdFiles = Directory.GetFiles(App.WatchFolder, "*.tk", SearchOption.TopDirectoryOnly);
                         foreach (string v in cmdFiles)
                         {
-                            int countesError = 0;
+                            int errorCount = 0;
                             while (true)
                             {
                                 try
@@ -114,13 +114,13 @@ namespace VideoConvert
                                 }
                                 catch (Exception err)
                                 {
-                                    countesError++;
-                                    NTrace.LogAppError(App.AppName_VideoConvert, "失败次数：" + countesError + ";" + err.ToString());
+                                    errorCount++;
+                                    NTrace.LogAppError(App.AppName_VideoConvert, "失败次数：" + errorCount + ";" + err.ToString());
                                     Thread.Sleep(100);
                                     // After the fifth failure the job file is moved to the error
                                     // folder, replacing any file of the same name there, so it is
                                     // not picked up again.
-                                    if (countesError > 4)
+                                    if (errorCount > 4)
                                     {
                                         string errFile = Path.Combine(App.ErrorFolder, Path.GetFileName(v));
                                         File.Delete(errFile);
@@ -326,7 +326,7 @@ namespace VideoConvert
             string targetExt = Path.GetExtension(targetFile);
             if (sourceExt.ToLower() == targetExt.ToLower())
             {
-                string vPath = ToVirualPath(targetFile);
+                string vPath = ToVirtualPath(targetFile);
                 var resource = App.DB.GetResouce(vPath);
                 if (resource == null)
                 {
@@ -342,7 +342,7 @@ namespace VideoConvert
             }
             else
             {
-                string vPath = ToVirualPath(Path.ChangeExtension(targetFile, sourceExt));
+                string vPath = ToVirtualPath(Path.ChangeExtension(targetFile, sourceExt));
                 var resource = App.DB.GetResouce(vPath);
                 if (resource == null)
                 {
@@ -387,11 +387,11 @@ namespace VideoConvert
         /// on. Example: "D:\Opt\Resources\V\a.mp4" gives "/opt/resources/v/a.mp4". Throws if the
         /// marker is absent.
         /// </summary>
-        public static string ToVirualPath(string path)
+        public static string ToVirtualPath(string path)
         {
             if (string.IsNullOrEmpty(path))
             {
-                throw new ExSys("ToVirualPath=>path is empty!");
+                throw new ExSys("ToVirtualPath=>path is empty!");
             }
             string v = path.ToLower().Replace("\\", "/");
             int index = v.IndexOf("/opt/resources/");

@@ -77,12 +77,12 @@ namespace VideoConvert
         /// Tries frames at 1/6 through 5/6 of the length and keeps the first that is not a flat
         /// single colour. Example: a 60 s video is tried at 10, 20, 30, 40 and 50 s.
         /// </summary>
-        public static bool TryGetPreviewImage(string vodieFile, string outputFile)
+        public static bool TryGetPreviewImage(string videoFile, string outputFile)
         {
             double duration;
             int width;
             int height;
-            TryGetVideoInformation(vodieFile, out duration, out width, out height);
+            TryGetVideoInformation(videoFile, out duration, out width, out height);
             if (duration <= 0 || width <= 0 || height <= 0)
             {
                 return false;
@@ -90,7 +90,7 @@ namespace VideoConvert
             bool r = false;
             for (int i = 0; i < 5; i++)
             {
-                r = TryGetPreviewImage(vodieFile, outputFile, duration / 6 * (i + 1), width, height);
+                r = TryGetPreviewImage(videoFile, outputFile, duration / 6 * (i + 1), width, height);
                 if (r)
                 {
                     r = SampleImage(outputFile);
@@ -103,7 +103,7 @@ namespace VideoConvert
             return r;
         }
 
-        public static bool TryGetPreviewImage(string vodieFile, string outputFile,double spot, int width, int height)
+        public static bool TryGetPreviewImage(string videoFile, string outputFile,double spot, int width, int height)
         {
             clearAllExe();
             using (Process cmd = new Process())
@@ -112,7 +112,7 @@ namespace VideoConvert
                 cmd.StartInfo.CreateNoWindow = true;
                 cmd.StartInfo.FileName = App.ffmpegExePath;
                 // Output is written at the source's own size; -y overwrites an earlier attempt.
-                cmd.StartInfo.Arguments = "-i \"" + vodieFile + "\" -y -f image2 -ss " + spot + @" -s " + width + "x" + height + " \"" + outputFile + "\"";
+                cmd.StartInfo.Arguments = "-i \"" + videoFile + "\" -y -f image2 -ss " + spot + @" -s " + width + "x" + height + " \"" + outputFile + "\"";
                 cmd.Start();
                 cmd.WaitForExit();
                 return File.Exists(outputFile);

@@ -101,8 +101,8 @@ namespace VideoConvert.Tests
             Assert.True(File.Exists(source));
             Assert.Equal(temps, TempFiles());
             ffmpeg.TryGetVideoInformation(target, out duration, out width, out height);
-            ResourceModel record = App.DB.GetResouce(SvcManager.ToVirualPath(target));
-            Assert.Equal(SvcManager.ToVirualPath(target), record.Path);
+            ResourceModel record = App.DB.GetResouce(SvcManager.ToVirtualPath(target));
+            Assert.Equal(SvcManager.ToVirtualPath(target), record.Path);
             Assert.Equal(".mp4", record.Extension);
             Assert.Equal(1, record.State);
             Assert.Equal((decimal)duration, record.Duration);
@@ -116,7 +116,7 @@ namespace VideoConvert.Tests
             string name = Run(new VideoConvertModel { SourceFile = source, Mp4 = source + ".preview.mp4", DeleteSource = true });
             Assert.False(File.Exists(Path.Combine(App.ErrorFolder, name)));
             Assert.Equal(size, new FileInfo(source).Length);
-            Assert.Equal(1, App.DB.GetResouce(SvcManager.ToVirualPath(source)).State);
+            Assert.Equal(1, App.DB.GetResouce(SvcManager.ToVirtualPath(source)).State);
         }
 
         [Fact]
@@ -143,7 +143,7 @@ namespace VideoConvert.Tests
             string target = Path.Combine(folder, "c.mp4");
             string name = Run(new VideoConvertModel { SourceFile = source, Flv = target + ".preview.flv" });
             Assert.True(File.Exists(Path.Combine(App.ErrorFolder, name)));
-            Assert.Null(App.DB.GetResouce(SvcManager.ToVirualPath(target)));
+            Assert.Null(App.DB.GetResouce(SvcManager.ToVirtualPath(target)));
         }
 
         [Fact]
