@@ -22,10 +22,10 @@ namespace VideoConvert
         {
             try
             {
-                Process[] app1 = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(App.FactoryExePath));
-                if (app1 != null)
+                Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(App.FactoryExePath));
+                if (processes != null)
                 {
-                    foreach (Process p in app1)
+                    foreach (Process p in processes)
                     {
                         try
                         {

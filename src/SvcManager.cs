@@ -249,8 +249,8 @@ namespace VideoConvert
                     if (File.Exists(tempMp4) || File.Exists(task.SourceFile))
                     {
                         targetFile = task.Jpg.Replace(".preview.jpg", "");
-                        string uploadFile = File.Exists(tempMp4) ? tempMp4 : task.SourceFile;
-                        ffmpeg.TryGetPreviewImage(uploadFile, tempJpg);
+                        string previewSourceFile = File.Exists(tempMp4) ? tempMp4 : task.SourceFile;
+                        ffmpeg.TryGetPreviewImage(previewSourceFile, tempJpg);
                     }
                 }
 

@@ -55,7 +55,7 @@ namespace VideoConvert
             }
             else
             {
-                App.CheckRegister(App.AppName_VideoConvert, Application.ExecutablePath);
+                App.RemoveRegistry(App.AppName_VideoConvert, Application.ExecutablePath);
             }
         }
 

@@ -277,12 +277,12 @@ namespace VideoConvert
         {
             get
             {
-                string factoryExe = Path.Combine(FileHelper.AssemblyFolder, "ffmpeg.exe");
-                if (!File.Exists(factoryExe))
+                string ffmpegExe = Path.Combine(FileHelper.AssemblyFolder, "ffmpeg.exe");
+                if (!File.Exists(ffmpegExe))
                 {
-                    throw new ExSys("未发现ffmpeg.exe! {0}", factoryExe);
+                    throw new ExSys("未发现ffmpeg.exe! {0}", ffmpegExe);
                 }
-                return factoryExe;
+                return ffmpegExe;
             }
         }
         #endregion
@@ -341,15 +341,15 @@ namespace VideoConvert
         }
 
         /// <summary>
-        /// Despite the name, this removes the auto-start value from the current user's Run key; the
-        /// second argument is not used.
+        /// Removes the auto-start value from the current user's Run key; the second argument is not
+        /// used.
         /// </summary>
-        public static void CheckRegister(string key, string exePath)
+        public static void RemoveRegistry(string key, string exePath)
         {
             try
             {
-                RegistryKey LocalMachine = Registry.CurrentUser;	//判断当前登录用户
-                RegistryKey run = LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");//打开HKEY_CURRENT_USER下的run，如果不存在则自动创建一个。
+                RegistryKey currentUser = Registry.CurrentUser;	//判断当前登录用户
+                RegistryKey run = currentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");//打开HKEY_CURRENT_USER下的run，如果不存在则自动创建一个。
                 run.DeleteValue(key, false);
                 run.Close();
             }

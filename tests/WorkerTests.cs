@@ -63,7 +63,7 @@ namespace VideoConvert.Tests
         public void WindowRunsTheWorkerAndItsCheckBoxSetsStartWithWindows()
         {
             const string runKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-            App.CheckRegister(App.AppName_VideoConvert, Application.ExecutablePath);
+            App.RemoveRegistry(App.AppName_VideoConvert, Application.ExecutablePath);
             using (WindowsApplication window = new WindowsApplication())
             {
                 window.Show();
