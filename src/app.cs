@@ -187,8 +187,7 @@ namespace VideoConvert
             {
                 if (string.IsNullOrEmpty(watchFolder))
                 {
-                    string s = Path.Combine(FileHelper.AssemblyFolder, @"Tasks\VideoConvert");
-                    watchFolder = s;
+                    watchFolder = Path.Combine(FileHelper.AssemblyFolder, @"Tasks\VideoConvert");
                 }
                 // The folder is checked on every read so it is recreated if deleted while running.
                 if (!Directory.Exists(watchFolder))

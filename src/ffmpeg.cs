@@ -35,10 +35,9 @@ namespace VideoConvert
                 cmd.StartInfo.FileName = App.ffmpegExePath;
                 cmd.StartInfo.Arguments = "-i \"" + videoFile + "\"";
                 cmd.Start();
-                StreamReader reader = cmd.StandardError;
                 // Reads stderr to its end first, so ffmpeg never waits on a full pipe, then waits
                 // at most five minutes for its exit.
-                string echoStr = reader.ReadToEnd();
+                string echoStr = cmd.StandardError.ReadToEnd();
                 cmd.WaitForExit(300 * 1000);
                 NTrace.LogAppMessage(App.AppName_VideoConvert, "ffmpeg:返回值：{0}", echoStr);
                 string[] lines = echoStr.Split('\n');
